@@ -1,6 +1,6 @@
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
-    using Oblatix.ManicTime.Shared.Client;
+    using Finkit.ManicTime.Shared.Client;
 
     public class ExchangeCalendarLoaderPluginConstants
     {

@@ -1,8 +1,8 @@
 using ClientPlugins.Timelines.ExchangeCalendar;
 using System;
 using static ClientPlugins.Timelines.ExchangeCalendar.ExchangeCalendarLoaderPluginConstants;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.Client;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Client;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {

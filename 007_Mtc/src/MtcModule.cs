@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Autofac;
+using JetBrains.Annotations;
 using Finkit.ManicTime.Common.Messaging;
 using Finkit.ManicTime.Common.Servers;
 using Finkit.ManicTime.Shared;
@@ -24,7 +25,7 @@ using System.IO;
 namespace Mtc
 {
    [UsedImplicitly]
-   public class MtcModule : Module
+   public class MtcModule : Autofac.Module
    {
       protected override void Load(ContainerBuilder builder)
       {
@@ -41,7 +42,7 @@ namespace Mtc
          builder.Register(c =>
             {
                Type[] commands = commandTypes;
-               return new CommandFactory(commands);
+               return new CommandFactory(commands, c.Resolve<IComponentContext>().Resolve);
             })
             .SingleInstance();
 

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Helpers;
 
 namespace Mtc.Commands
 {

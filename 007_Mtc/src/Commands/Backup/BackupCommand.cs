@@ -60,7 +60,7 @@ namespace Mtc.Commands.Backup {
 
             if (!string.IsNullOrEmpty(arguments.Error)) {
                 Output.WriteLine(arguments.Error);
-                return new CommandResult(null, wasValidContext: true);
+                return new CommandResult(null, waitForCloseButton: true);
             }
 
             try {
@@ -86,7 +86,7 @@ namespace Mtc.Commands.Backup {
                 Output.WriteLine("See log for more details: {0}", globalAppSettingsSnapshot.LogsDir());
             }
 
-            return new CommandResult(null, wasValidContext: true);
+            return new CommandResult(null, waitForCloseButton: true);
         }
     }
 }

@@ -89,7 +89,7 @@ namespace Mtc.Commands.Export {
             // follows.
             if (!string.IsNullOrEmpty(arguments.Error)) {
                 Output.WriteLine(arguments.Error);
-                return new CommandResult(null, wasValidContext: true);
+                return new CommandResult(null, waitForCloseButton: true);
             }
 
             try {
@@ -99,7 +99,7 @@ namespace Mtc.Commands.Export {
                     await _messageClient.ConnectAsync(TimeSpan.FromSeconds(1), cancellationToken).ConfigureAwait(false);
                 } catch (TimeoutException) {
                     Output.WriteLine("Unable to establish connection with ManicTime Tracker. Export command requires ManicTime Tracker to be running.");
-                    return new CommandResult(null, wasValidContext: true);
+                    return new CommandResult(null, waitForCloseButton: true);
                 }
 
                 await ExportAsync(
@@ -133,7 +133,7 @@ namespace Mtc.Commands.Export {
                 }
             }
 
-            return new CommandResult(null, wasValidContext: true);
+            return new CommandResult(null, waitForCloseButton: true);
         }
 
         private async Task ExportAsync(string timelineSchema, string fileName, int? fromDate, int? toDate, ExportType type, bool orderAscending, string queryText, bool showOvernightInactivity, CancellationToken cancellationToken) {

@@ -45,7 +45,7 @@ namespace Mtc.Commands.Help
 			// flush buffer
 			Output.FlushBuffer();
 
-			return new CommandResult(exitImmediate: true);
+			return new CommandResult(null, waitForCloseButton: true);
 		}
 
 		public void DisplayHelp()

@@ -78,7 +78,7 @@ namespace Mtc.Commands.Restore
 			if (!string.IsNullOrEmpty(arguments.Error))
 			{
 				Output.WriteLine(arguments.Error);
-				return new CommandResult(exitImmediate: true);
+				return new CommandResult(null, waitForCloseButton: true);
 			}
 
 			var globalAppSettingsSnapshot = _globalAppSettings.GetSnapshot();
@@ -114,7 +114,7 @@ namespace Mtc.Commands.Restore
 				// extracting and copying below refuse to overwrite an existing file.
 				if (!MoveDatabaseFiles(ref databasePath, ref temporaryDatabasePath, ref reportsDatabasePath, ref temporaryReportsDatabasePath))
 				{
-					return new CommandResult(exitImmediate: true);
+					return new CommandResult(null, waitForCloseButton: true);
 				}
 
 				// From here on, any failure puts the moved-aside databases back and then rethrows,
@@ -158,7 +158,7 @@ namespace Mtc.Commands.Restore
 
 				// The shell command is only handed back for the caller to start after a successful
 				// restore. Every error path returns without it.
-				return new CommandResult(returnInfo: arguments.ShellCommand != null ? new ProcessStartInfo(arguments.ShellCommand, arguments.ShellCommandArguments) : null, true);
+				return new CommandResult(processStartInfo: arguments.ShellCommand != null ? new ProcessStartInfo(arguments.ShellCommand, arguments.ShellCommandArguments) : null, true);
 			}
 			catch (Exception ex)
 			{
@@ -166,7 +166,7 @@ namespace Mtc.Commands.Restore
 				Output.WriteLine("Error restoring data: " + ex.Message + "\nSee log for more details:\n" + _globalAppSettings.GetSnapshot().LogsDir());
 			}
 
-			return new CommandResult(exitImmediate: true);
+			return new CommandResult(null, waitForCloseButton: true);
 		}
 
 		/// <summary>

@@ -1,14 +1,14 @@
-using Oblatix.ManicTime.Common.Servers.Repositories;
-using Oblatix.ManicTime.Common.UserSettings;
-using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Common.UserSettings;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Logging;
 using Shared.Storage.DatabaseEncryption;
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Oblatix.ManicTime.Shared;
+using Finkit.ManicTime.Shared;
 using Mtc;
 
 namespace Mtc.Commands.SetPassword

@@ -1,0 +1,14 @@
+using Autofac;
+
+namespace Finkit.ManicTime.Common
+{
+    /// <summary>
+    /// Registers the common services.
+    /// </summary>
+    public class CommonOModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+        }
+    }
+}

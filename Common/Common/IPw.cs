@@ -1,0 +1,7 @@
+namespace Finkit.ManicTime.Common
+{
+    // PLACEHOLDER (issue 5)
+    public interface IPw
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Finkit.ManicTime.Shared
+{
+    public static class Clock
+    {
+        public static DateTime DateTimeNow() => DateTime.Now;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Finkit.ManicTime.Shared.DataExport
+{
+    // PLACEHOLDER (issue 6)
+    public enum ExportType
+    {
+        Csv,
+        Excel
+    }
+}

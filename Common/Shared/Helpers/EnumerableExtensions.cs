@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+
+namespace Finkit.ManicTime.Shared.Helpers
+{
+    public static class EnumerableExtensions
+    {
+        public static void Each<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items)
+            {
+                action(item);
+            }
+        }
+    }
+}
