@@ -9,6 +9,7 @@ namespace Finkit.ManicTime.Common
     {
         protected override void Load(ContainerBuilder builder)
         {
+            builder.RegisterType<Pw>().As<IPw>().SingleInstance();
         }
     }
 }

@@ -1,7 +1,10 @@
 namespace Finkit.ManicTime.Common
 {
-    // PLACEHOLDER (issue 5)
     public interface IPw
+    {
+    }
+
+    public class Pw : IPw
     {
     }
 }
