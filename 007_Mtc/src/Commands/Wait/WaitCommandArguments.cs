@@ -59,7 +59,7 @@ namespace Mtc.Commands.Wait
 
             // Checked last, so when no other error occurred a missing list is reported; this also
             // catches an empty argument array.
-            if (ProcessIds == null || ProcessIds.Length == 0)
+            if (Error == null && (ProcessIds == null || ProcessIds.Length == 0))
             {
                 Error = "Missing process ID list";
             }
