@@ -70,6 +70,7 @@ namespace Mtc.Commands.Backup {
 
                 _backupService.BackupAsync(
                     DirectoryVariablesResolver.ResolveDirectoryVariables(arguments.BackupDirectory),
+                    arguments.DatabaseDirectory,
                     arguments.BackupFileName ?? arguments.BackupName  ?? "ManicTimeBackup",
                     backupFeatures,
                     arguments.BackupFileName == null ? Clock.DateTimeNow() : (DateTime?) null,
