@@ -1,9 +1,16 @@
 using Autofac;
+using Finkit.ManicTime.Common.Servers.Repositories;
 
 namespace Finkit.ManicTime.Common.Servers
 {
-    // PLACEHOLDER (issue 5)
+    /// <summary>
+    /// Registers the services that read what the main application stored.
+    /// </summary>
     public class ServersOModule : Module
     {
+        protected override void Load(ContainerBuilder builder)
+        {
+            builder.RegisterType<PE>().As<IPE>().SingleInstance();
+        }
     }
 }

@@ -126,7 +126,7 @@ namespace Mtc.Commands.SetPassword
                 {
                     // The async calls are blocked on with Wait and Result because Execute is
                     // synchronous; failures arrive wrapped in AggregateException.
-                    _databaseEncryptionService.EncryptAsync(newPassword, oldPassword, coreFileExists, reportsFileExists, CancellationToken.None).Wait();
+                    _databaseEncryptionService.EncryptAsync(databaseDirectory, newPassword, oldPassword, coreFileExists, reportsFileExists, CancellationToken.None).Wait();
 
                     // The settings are updated only after both databases were re-encrypted, so the
                     // stored password matches the files.

@@ -1,8 +1,10 @@
 namespace Finkit.ManicTime.Common.Servers.Repositories
 {
-    // PLACEHOLDER (issue 5)
     public interface IPE
     {
+        /// <summary>
+        /// Unprotects a value that the main application protected for this user; null when it can't.
+        /// </summary>
         string DOrNull(string value);
     }
 }
