@@ -12,6 +12,7 @@ namespace CyveTor.Client
         protected override void Load(ContainerBuilder builder)
         {
             builder.RegisterType<TimelineEntityFactory>().As<ITimelineEntityFactory>().SingleInstance();
+            builder.RegisterType<TimelineFactory>().AsSelf().As<ITimelineFactory>().SingleInstance();
         }
     }
 }
