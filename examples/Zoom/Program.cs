@@ -14,7 +14,6 @@ using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
-using Finkit.ManicTime.Shared.Client;
 
 namespace ZoomExample
 {
@@ -37,7 +36,9 @@ namespace ZoomExample
             builder.RegisterType<ZoomDayViewLoader>();
             var container = builder.Build();
 
-            var timeline = new ZoomTimeline(new TimelineType("Zoom"), "Zoom", "Zoom", t => "Zoom meetings");
+            var timelineFactory = container.Resolve<CyveTor.Client.Timelines.TimelineFactory>();
+            timelineFactory.Register<ZoomTimeline>("Zoom");
+            var timeline = (ZoomTimeline)timelineFactory.Create("Zoom", "Zoom");
             timeline.AccessToken = args[0];
 
             var firstDay = (int)new Date(new DateTime(2026, 3, 2));

@@ -1,6 +1,7 @@
 // Stands in for Zoom's web API (the meetings report that the Zoom plug-in reads): serves the
-// meetings of a JSON file on a loopback address until Enter or the end of input.
+// meetings of a JSON file on a loopback address until the process is stopped.
 using System;
+using System.Threading;
 
 namespace ZoomApi
 {
@@ -17,7 +18,7 @@ namespace ZoomApi
             using (var server = new ZoomApiServer(args[0], args[1], args[2]))
             {
                 Console.WriteLine("Serving " + args[2] + " at " + args[0]);
-                Console.ReadLine();
+                Thread.Sleep(Timeout.Infinite);
             }
 
             return 0;
