@@ -1,6 +1,8 @@
 namespace Finkit.ManicTime.Shared.DataExport
 {
-    // PLACEHOLDER (issue 6)
+    /// <summary>
+    /// The file format of an export.
+    /// </summary>
     public enum ExportType
     {
         Csv,
