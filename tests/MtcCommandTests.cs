@@ -108,3 +108,44 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    using System.IO;
+    using Finkit.ManicTime.Common.UserSettings;
+    using Finkit.ManicTime.Shared.AppSettings;
+    using Finkit.ManicTime.Shared.Logging;
+    using Finkit.ManicTime.Shared.Logging.LogEntries;
+    using Finkit.ManicTime.Shared.UserSettings.Dto;
+
+    public class StartTests
+    {
+        [Fact]
+        public void StartFindsTheDataDirectoryLogsThereAndLoadsThePassword()
+        {
+            using var programDir = new TestDataDirectory();
+            using var data = new TestDataDirectory();
+            File.WriteAllText(programDir.File(ManicTimeSettings.FileName), "{\"DataDirectory\": " + Newtonsoft.Json.JsonConvert.ToString(data.Path) + "}");
+            File.WriteAllText(data.File(GlobalAppSettings.TrackerSettingsFileName), "{\"Other\": 1, \"DatabasePassword\": \"secret\"}");
+            var settings = new GlobalAppSettings();
+            try
+            {
+                GlobalAppSettingsInitializer.InitializeSettings(settings, null, new DynamicSettings(), new ManicTimeSettings(), new string[0], "Mtc", () => programDir.Path);
+                ApplicationLog.WriteInfo(new ApplicationStartLogEntry());
+                settings.InitializeP();
+
+                Assert.Equal(data.Path, settings.GetSnapshot().DataDir());
+                Assert.Contains("Application started", File.ReadAllText(Path.Combine(data.Path, "Logs", "Mtc.log")));
+                Assert.Equal("secret", settings.GetSnapshot().Getdbp());
+
+                GlobalAppSettingsInitializer.InitializeSettings(settings, null, new DynamicSettings(), new ManicTimeSettings { DataDirectory = programDir.Path }, new string[0], "Mtc", () => null);
+                Assert.Equal(programDir.Path, settings.GetSnapshot().DataDir());
+                Assert.Null(settings.GetSnapshot().Getdbp());
+            }
+            finally
+            {
+                ApplicationLog.Initialize(Path.Combine(Path.GetTempPath(), "mtc-tests", "Mtc.log"));
+            }
+        }
+    }
+}
