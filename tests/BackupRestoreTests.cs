@@ -5,19 +5,10 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading;
-using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Shared.AppSettings;
-using Finkit.ManicTime.Shared.Screenshots.Storage;
-using Finkit.ManicTime.Tracker.Backup;
 using Finkit.ManicTime.Tracker.Migration;
 using Microsoft.Data.Sqlite;
-using Mtc.Commands.Backup;
-using Mtc.Commands.Restore;
-using Shared.ScreenshotStorage.LocalDisk;
 using Shared.Storage.Sqlite;
-using Shared.Storage.Sqlite.DatabaseBackup;
-using Shared.Storage.Sqlite.DocumentDb;
-using Shared.Storage.Sqlite.Reporting.ActivityReport;
 using Xunit;
 
 namespace Tests
@@ -60,17 +51,9 @@ namespace Tests
             }
         }
 
-        private static BackupCommand Backup(GlobalAppSettings settings) =>
-            new BackupCommand(new BackupService(new SqliteDatabaseBackupService(ConnectionStrings),
-                new SqliteDocumentDatabaseConnectionInfoProvider(), new SqliteActivityReportDatabaseProvider(), settings), settings);
+        private static Mtc.Commands.ICommand Backup(TestDataDirectory data) => MtcContainer.Build(data).Command("backup");
 
-        private static RestoreCommand Restore(GlobalAppSettings settings)
-        {
-            var pathResolver = new LocalDiskScreenshotStoragePathResolver(settings);
-            var directoryBuilder = new ScreenshotDirectoryBuilder(pathResolver);
-            return new RestoreCommand(new SynchronizationContext(), new LocalDiskScreenshotStorageProvider(pathResolver, directoryBuilder),
-                directoryBuilder, settings, new SettingsFileUpdater(Path.Combine(settings.GetSnapshot().DataDir(), GlobalAppSettings.TrackerSettingsFileName)), new Pw());
-        }
+        private static Mtc.Commands.ICommand Restore(TestDataDirectory data) => MtcContainer.Build(data).Command("restore");
 
         private static string ExtractEntry(string archivePath, string entryName, string directory)
         {
@@ -102,7 +85,7 @@ namespace Tests
                     var command = writer.CreateCommand();
                     command.CommandText = "INSERT INTO T VALUES ('uncommitted')";
                     command.ExecuteNonQuery();
-                    Backup(data.Settings).Execute(new[] { Path.Combine("%MTC_TEST_BACKUP%", "out"), "/d:" + databaseDirectory, "/n:Nightly", "/l:CoreDatabase,ReportsDatabase" });
+                    Backup(data).Execute(new[] { Path.Combine("%MTC_TEST_BACKUP%", "out"), "/d:" + databaseDirectory, "/n:Nightly", "/l:CoreDatabase,ReportsDatabase" });
                 }
 
                 var archivePath = data.File(Path.Combine("out", "Nightly " + Today + ".zip"));
@@ -131,18 +114,18 @@ namespace Tests
                 var backupDirectory = data.File("out");
                 var fixedPath = Path.Combine(backupDirectory, "fixed.zip");
 
-                Backup(data.Settings).Execute(new[] { backupDirectory, "/f:fixed.zip" });
+                Backup(data).Execute(new[] { backupDirectory, "/f:fixed.zip" });
                 Insert(corePath, null, "second");
-                Backup(data.Settings).Execute(new[] { backupDirectory, "/f:fixed.zip" });
+                Backup(data).Execute(new[] { backupDirectory, "/f:fixed.zip" });
                 Assert.Contains("already exists", output.Text);
                 Assert.Equal(new[] { "first" }, Read(ExtractEntry(fixedPath, "ManicTimeCore.db", data.Path), null));
 
-                Backup(data.Settings).Execute(new[] { backupDirectory, "/f:fixed.zip", "/o" });
+                Backup(data).Execute(new[] { backupDirectory, "/f:fixed.zip", "/o" });
                 Assert.Equal(new[] { "first", "second" }, Read(ExtractEntry(fixedPath, "ManicTimeCore.db", data.Path), null));
 
                 var others = new[] { "Nightly 2020-01-01.zip", "Nightly 2020-01-03.zip", "Nightly 2020-01-02.zip", "Nightly notes.zip", "Other 2020-01-01.zip" };
                 foreach (var name in others) File.WriteAllText(Path.Combine(backupDirectory, name), "");
-                Backup(data.Settings).Execute(new[] { backupDirectory, "/n:Nightly", "/k:2" });
+                Backup(data).Execute(new[] { backupDirectory, "/n:Nightly", "/k:2" });
 
                 Assert.Equal(new[] { "Nightly " + Today + ".zip", "Nightly 2020-01-03.zip", "Nightly notes.zip", "Other 2020-01-01.zip", "fixed.zip" }.OrderBy(n => n, StringComparer.Ordinal),
                     Directory.GetFiles(backupDirectory).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
@@ -155,7 +138,7 @@ namespace Tests
             using (var data = new TestDataDirectory())
             using (var output = new CapturedOutput())
             {
-                Backup(data.Settings).Execute(new[] { data.File("out") });
+                Backup(data).Execute(new[] { data.File("out") });
 
                 Assert.Contains("Error backing up database", output.Text);
                 Assert.Contains("Core database not found", output.Text);
@@ -173,7 +156,7 @@ namespace Tests
                 var reportsPath = data.File("ManicTimeReports.db");
                 Insert(corePath, null, "backed up");
                 Insert(reportsPath, null, "report");
-                Backup(data.Settings).Execute(new[] { data.File("out"), "/l:CoreDatabase,ReportsDatabase" });
+                Backup(data).Execute(new[] { data.File("out"), "/l:CoreDatabase,ReportsDatabase" });
                 var archivePath = data.File(Path.Combine("out", "ManicTimeBackup " + Today + ".zip"));
                 using (var archive = ZipFile.Open(archivePath, ZipArchiveMode.Update))
                 using (var writer = new StreamWriter(archive.CreateEntry("Screenshots" + Path.DirectorySeparatorChar + "2026" + Path.DirectorySeparatorChar + "shot.jpg").Open()))
@@ -190,7 +173,7 @@ namespace Tests
                 // The restore waits for a process that is still running, as for the tracker.
                 using (var tracker = Process.Start("sleep", "2"))
                 {
-                    var result = Restore(data.Settings).Execute(new[] { archivePath, "/w:" + tracker.Id, "/c:tracker", "/ca:/start" });
+                    var result = Restore(data).Execute(new[] { archivePath, "/w:" + tracker.Id, "/c:tracker", "/ca:/start" });
 
                     Assert.True(tracker.HasExited, output.Text);
                     Assert.Equal("tracker", result.ProcessStartInfo?.FileName);
@@ -215,19 +198,19 @@ namespace Tests
                 var corePath = data.File("ManicTimeCore.db");
                 Insert(corePath, null, "current");
 
-                var result = Restore(data.Settings).Execute(new[] { data.File("missing.zip") });
+                var result = Restore(data).Execute(new[] { data.File("missing.zip") });
                 Assert.Contains("Error restoring data: Backup file does not exist", output.Text);
                 Assert.Null(result.ProcessStartInfo);
 
                 var emptyDirectory = Directory.CreateDirectory(data.File("empty")).FullName;
-                Restore(data.Settings).Execute(new[] { corePath, "/d:" + emptyDirectory, "/c:tracker" });
+                Restore(data).Execute(new[] { corePath, "/d:" + emptyDirectory, "/c:tracker" });
                 Assert.Contains("Error restoring core database.", output.Lines);
                 Assert.Empty(Directory.GetFiles(emptyDirectory));
 
                 // The migrator is not there: the moved-aside databases go back and the error shows.
                 var sdfPath = data.File("old.sdf");
                 File.WriteAllText(sdfPath, "sdf");
-                result = Restore(data.Settings).Execute(new[] { sdfPath, "/c:tracker" });
+                result = Restore(data).Execute(new[] { sdfPath, "/c:tracker" });
                 Assert.Contains("Current databases moved back to original location.", output.Lines);
                 Assert.Contains(output.Lines, l => l.StartsWith("Error restoring data: "));
                 Assert.Null(result.ProcessStartInfo);

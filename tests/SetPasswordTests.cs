@@ -3,11 +3,7 @@ using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Shared.AppSettings;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.Data.Sqlite;
-using Mtc.Commands.SetPassword;
 using Shared.Storage.Sqlite;
-using Shared.Storage.Sqlite.DatabaseEncryption;
-using Shared.Storage.Sqlite.DocumentDb;
-using Shared.Storage.Sqlite.Reporting.ActivityReport;
 using Xunit;
 
 namespace Tests
@@ -16,12 +12,7 @@ namespace Tests
     {
         private static readonly string[] DatabaseNames = { "ManicTimeCore.db", "ManicTimeReports.db" };
 
-        private static SetPasswordCommand CreateCommand(TestDataDirectory data) =>
-            new SetPasswordCommand(
-                new SqliteDatabaseEncryptionService(new SqliteConnectionStringFactory(), new SqliteDocumentDatabaseConnectionInfoProvider(), new SqliteActivityReportDatabaseProvider()),
-                data.Settings,
-                new SettingsFileUpdater(data.File(GlobalAppSettings.TrackerSettingsFileName)),
-                new PE(data.Settings));
+        private static Mtc.Commands.ICommand CreateCommand(TestDataDirectory data) => MtcContainer.Build(data).Command("setpassword");
 
         private static string ConnectionString(string path, string password) =>
             new SqliteConnectionStringFactory().Create(path, password);
