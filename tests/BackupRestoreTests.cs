@@ -190,7 +190,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Restore_errors_leave_the_databases_in_place()
+        public async System.Threading.Tasks.Task Restore_errors_leave_the_databases_in_place()
         {
             using (var data = new TestDataDirectory())
             using (var output = new CapturedOutput())
@@ -214,6 +214,40 @@ namespace Tests
                 Assert.Contains("Current databases moved back to original location.", output.Lines);
                 Assert.Contains(output.Lines, l => l.StartsWith("Error restoring data: "));
                 Assert.Null(result.ProcessStartInfo);
+                Assert.Equal(new[] { "current" }, Read(corePath, null));
+                Assert.False(File.Exists(corePath + ".Restore"));
+
+                // A migrator that writes the core database and then fails: the current one still
+                // comes back, and the migrator's error shows.
+                var migratorDirectory = Path.Combine(AppContext.BaseDirectory, "Migrator");
+                try
+                {
+                    var migrator = Path.Combine(Directory.CreateDirectory(migratorDirectory).FullName, "ManicTimeClientMigrator.exe");
+                    File.WriteAllText(migrator, "#!/bin/sh\nprintf partial > \"$3/ManicTimeCore.db\"\nexit 2\n");
+                    File.SetUnixFileMode(migrator, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+                    Restore(data).Execute(new[] { sdfPath });
+                }
+                finally
+                {
+                    Directory.Delete(migratorDirectory, true);
+                }
+                Assert.Contains("Error restoring data: Migrator error. [2]", output.Text);
+                Assert.Equal(new[] { "current" }, Read(corePath, null));
+                Assert.False(File.Exists(corePath + ".Restore"));
+
+                // The reports database can't be moved aside, as when the tracker holds it: its
+                // temporary name is taken while the restore waits. The core database goes back.
+                Insert(data.File("ManicTimeReports.db"), null, "report");
+                output.Lines.Clear();
+                using (var tracker = Process.Start("sleep", "30"))
+                {
+                    var restore = System.Threading.Tasks.Task.Run(() => Restore(data).Execute(new[] { sdfPath, "/w:" + tracker.Id }));
+                    while (!output.Lines.Contains("Waiting for ManicTime to stop...")) Thread.Sleep(50);
+                    File.WriteAllText(data.File("ManicTimeReports.db.Restore"), "");
+                    tracker.Kill();
+                    await restore;
+                }
+                Assert.Contains(output.Lines, l => l.StartsWith("Error restoring data: "));
                 Assert.Equal(new[] { "current" }, Read(corePath, null));
                 Assert.False(File.Exists(corePath + ".Restore"));
             }

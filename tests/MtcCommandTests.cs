@@ -147,5 +147,32 @@ namespace Tests
                 ApplicationLog.Initialize(Path.Combine(Path.GetTempPath(), "mtc-tests", "Mtc.log"));
             }
         }
+
+        [Fact]
+        public void InWindowModeACommandThatThrowsLeavesTheWindowForTheUserToClose()
+        {
+            // Program.Main itself, as the shared harness builds it: only its WPF lines are cut.
+            var root = System.AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Security.slnx"))) root = Path.GetDirectoryName(root);
+            using var data = new TestDataDirectory();
+
+            string Run(params string[] command)
+            {
+                var start = new System.Diagnostics.ProcessStartInfo(command[0]) { WorkingDirectory = root, RedirectStandardOutput = true };
+                foreach (var arg in command.Skip(1)) start.ArgumentList.Add(arg);
+                start.Environment["XDG_DATA_HOME"] = data.Path;
+                using var process = System.Diagnostics.Process.Start(start);
+                var text = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, text);
+                return text;
+            }
+
+            Run("bash", Path.Combine(root, "..", "shared", "mtc-harness", "build.sh"));
+            var output = Run("dotnet", Path.Combine("obj", "mtc-harness", "out", "mtc.dll"), "/ui", "setpassword", "/d:" + data.File("missing"));
+
+            Assert.Contains("Database directory does not exist", output);
+            Assert.Contains("[window waits for Close]", output);
+        }
     }
 }

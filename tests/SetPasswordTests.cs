@@ -132,6 +132,13 @@ namespace Tests
                 Assert.False(result.WaitForCloseButton);
                 Assert.True(Opens(core, "secret"));
                 Assert.Equal("secret", StoredPassword(data));
+
+                // A protected form that can't be unprotected is an error, not a removal.
+                result = CreateCommand(data).Execute(new[] { "/o:secret", "/pe:not protected" });
+
+                Assert.True(result.WaitForCloseButton);
+                Assert.True(Opens(core, "secret"));
+                Assert.Equal("secret", StoredPassword(data));
                 Assert.Null(new PE(data.Settings).DOrNull("not protected"));
                 Assert.Null(new PE(data.Settings).DOrNull(protector.Protect("x").Substring(5)));
             }

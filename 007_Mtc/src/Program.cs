@@ -138,10 +138,11 @@ namespace Mtc
                   }
                   else
                   {
-                    // If the command threw, commandResult is still null here.
-                    if (commandResult.WaitForCloseButton)
+                    // If the command threw, commandResult is still null here and the window waits
+                    // for the user to close it.
+                    if (commandResult == null || commandResult.WaitForCloseButton)
                     {
-                      _outputWindow.AllowClose(() => StartProcess(commandResult.ProcessStartInfo));
+                      _outputWindow.AllowClose(() => StartProcess(commandResult?.ProcessStartInfo));
                     }
                     else
                     {
@@ -344,6 +345,13 @@ namespace Mtc
       var requestingAssemblyDir = args.RequestingAssembly == null
          ? null
          : Path.GetDirectoryName(args.RequestingAssembly.Location);
+
+      // With no requesting assembly, or one loaded without a file, there is no folder to probe.
+      if (string.IsNullOrEmpty(requestingAssemblyDir))
+      {
+        requestedAssembly = null;
+        return false;
+      }
 
       var requiredAssemblyName = new AssemblyName(args.Name);
 

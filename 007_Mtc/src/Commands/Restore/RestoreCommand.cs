@@ -146,11 +146,12 @@ namespace Mtc.Commands.Restore
 				}
 				catch (Exception)
 				{
-					File.Move(temporaryDatabasePath, databasePath);
+					// Overwrites whatever the failed restore had already written in their place.
+					File.Move(temporaryDatabasePath, databasePath, overwrite: true);
 					// reports database may not exist if the backup was older and not yet migrated using newer version
 					if (File.Exists(temporaryReportsDatabasePath))
 					{
-						File.Move(temporaryReportsDatabasePath, reportsDatabasePath);
+						File.Move(temporaryReportsDatabasePath, reportsDatabasePath, overwrite: true);
 					}
 					Output.WriteLine("Current databases moved back to original location.");
 					throw;
@@ -471,7 +472,7 @@ namespace Mtc.Commands.Restore
 
 		/// <summary>
 		/// Moves the core database and then the optional reports database aside. If the second move
-		/// reports false, the finally block moves back whatever was already moved.
+		/// reports false or throws, the finally block moves back whatever was already moved.
 		/// </summary>
 		private static bool MoveDatabaseFiles(ref string databasePath, ref string temporaryDatabasePath, ref string reportsDatabasePath, ref string temporaryReportsDatabasePath)
 		{
@@ -505,6 +506,11 @@ namespace Mtc.Commands.Restore
 				}
 
 				return true;
+			}
+			catch
+			{
+				result = true;
+				throw;
 			}
 			finally
 			{

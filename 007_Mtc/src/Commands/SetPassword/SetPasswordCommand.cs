@@ -118,7 +118,7 @@ namespace Mtc.Commands.SetPassword
 
                 // A plain /p: or /o: value takes precedence over its encrypted /pe: or /oe: form.
                 // If both are absent, null is passed, which the help text describes as removing
-                // the password.
+                // the password; an encrypted form that can't be decrypted is an error.
                 string newPassword = arguments.NewPassword ?? DecryptParameter(arguments.NewPasswordEncrypted);
                 string oldPassword = arguments.OldPassword ?? DecryptParameter(arguments.OldPasswordEncrypted);
 
@@ -186,6 +186,6 @@ namespace Mtc.Commands.SetPassword
             return new CommandResult(null, true);
         }
 
-        private string DecryptParameter(string password) => password == null ? null : _ipe.DOrNull(password);
+        private string DecryptParameter(string password) => password == null ? null : _ipe.DOrNull(password) ?? throw new ArgumentException("Unable to decrypt password parameter.");
     }
 }
