@@ -94,6 +94,7 @@ namespace ClientPlugins.Timelines.Zoom
         }
 
         public ZoomApiException(Exception ex)
+            : base(ex?.Message, ex)
         {
         }
 

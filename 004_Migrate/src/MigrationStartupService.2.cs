@@ -147,8 +147,9 @@ partial class MigrationStartupService : IStartupService
     {
         using var _ = Extensions.GetMethodSpan();
         var sourceFolders = sourceDatabaseReader.GetFolders(rootFolderKey, cancellationToken).ToArray();
-        // Only folders that already have a mapped id take part; with none, nothing is produced.
-        var folderIds = sourceFolders.Select(folder => folder.Id).Distinct().Where(id => folderIdMap.ContainsKey(id)).ToArray();
+        // Only folders without a mapped id take part; mapped ones are reused, and with none
+        // left nothing is produced.
+        var folderIds = sourceFolders.Select(folder => folder.Id).Distinct().Where(id => !folderIdMap.ContainsKey(id)).ToArray();
         if (folderIds.Any() == false)
         {
             return new Change[0];

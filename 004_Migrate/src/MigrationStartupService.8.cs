@@ -37,13 +37,13 @@ internal partial class MigrationStartupService : IStartupService
         while (queue.Count >= (flushAll ? 1 : chunkSize))
             batches.Add(queue.DequeueRange(queue.Count >= chunkSize ? chunkSize : 1).ToArray());
 
-        // Encoding runs in parallel, but ToArray finishes all of it before any write starts, so
-        // the awaited stores below run one at a time.
+        // Encoding runs in parallel but keeps the queue order, and ToArray finishes all of it
+        // before any write starts, so the awaited stores below run one at a time in change order.
         var chunks = batches
             .Select(ChangeSelectors.ChangeChunkSelector)
             .AsParallel()
+            .AsOrdered()
             .Select(ChangeSelectors.ChunkEncoder)
-            .OrderBy(ChangeSelectors.ChunkHash)
             .ToArray();
 
         foreach (var chunk in chunks)

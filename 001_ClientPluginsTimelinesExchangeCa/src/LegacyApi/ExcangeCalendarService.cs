@@ -23,9 +23,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
             var calendarViewType = new CalendarViewType();
             calendarViewType.StartDate = from;
             calendarViewType.EndDate = to;
-            // The server stops after twelve appointments, so a busy range returns a truncated
-            // list.
-            calendarViewType.MaxEntriesReturned = 12;
+            // The server returns at most 2048 entries for the range, as in ExchangeCalendarService.
+            calendarViewType.MaxEntriesReturned = 2048;
             // Without this flag the serializer omits MaxEntriesReturned and the limit is not sent.
             calendarViewType.MaxEntriesReturnedSpecified = true;
 

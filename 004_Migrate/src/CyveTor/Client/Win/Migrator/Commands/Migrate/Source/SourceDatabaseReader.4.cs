@@ -36,13 +36,10 @@ from {SourceDbConstants.DbStatistics}";
                     token.ThrowIfCancellationRequested();
                     yield return new SourceDbStatistics
                     {
-                        Name = (string)l[0],
-                        Changed = l[3] as DateTime?,
+                        Changed = l[0] as DateTime?,
                         AppDbRefreshKey = l[1] as string,
                         UserStoragePath = (string)l[2],
-                        Data = l[4] as string,
-                        Value = (string)l[5],
-                        Status = (DateTime)l[6]
+                        Data = l[3] as string
                     };
                 }
         }
@@ -69,10 +66,9 @@ from {SourceDbConstants.GroupStatistics}";
                     token.ThrowIfCancellationRequested();
                     yield return new SourceDbGroupStatisticsGroup
                     {
-                        Changed = (DateTime)l[2],
-                        AppDbRefreshKey = (string)l[0],
-                        UserStoragePath = (string)l[1],
-                        Status = (DateTime)l[3]
+                        Changed = (DateTime)l[0],
+                        AppDbRefreshKey = (string)l[1],
+                        UserStoragePath = (string)l[2]
                     };
                 }
         }

@@ -57,8 +57,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                 object[] current = enumerator.Current;
                 // TypedJson settings are used so the concrete document type written into the
                 // stored JSON is kept.
-                SourceTagSourceInstanceCacheDocument document = JsonConvert.DeserializeObject<SourceTagSourceInstanceCacheDocument>((string)current[0], SharedJsonSerializerSettings.TypedJson);
-                document.Id = (string)current[1];
+                SourceTagSourceInstanceCacheDocument document = JsonConvert.DeserializeObject<SourceTagSourceInstanceCacheDocument>((string)current[2], SharedJsonSerializerSettings.TypedJson);
+                document.Id = (string)current[0];
                 yield return document;
             }
         }
@@ -78,8 +78,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             while (enumerator.MoveNext())
             {
                 object[] current = enumerator.Current;
-                SourceTagSourceInstanceDocument document = JsonConvert.DeserializeObject<SourceTagSourceInstanceDocument>(current[0] as string, SharedJsonSerializerSettings.TypedJson);
-                document.Id = (string)current[1];
+                SourceTagSourceInstanceDocument document = JsonConvert.DeserializeObject<SourceTagSourceInstanceDocument>(current[2] as string, SharedJsonSerializerSettings.TypedJson);
+                document.Id = (string)current[0];
                 yield return document;
             }
         }
@@ -97,15 +97,15 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             while (enumerator.MoveNext())
             {
                 object[] current = enumerator.Current;
-                // Casts are unboxing conversions, so a column whose stored type differs from the
-                // cast throws InvalidCastException for that row.
+                // The text columns are cast to string and Index is unboxed as int, so a column whose
+                // stored type differs from the cast throws InvalidCastException for that row.
                 yield return new SourceTagShortcut
                 {
-                    Id = (bool)current[0],
-                    InstanceId = (bool)current[1],
-                    Type = (bool)current[2],
+                    Id = (string)current[0],
+                    InstanceId = (string)current[1],
+                    Type = (string)current[2],
                     Index = (int)current[3],
-                    Shortcut = (bool)current[4],
+                    Shortcut = (string)current[4],
                     JsonData = JsonConvert.DeserializeObject<SourceTagShortcutDocument>((string)current[5], SharedJsonSerializerSettings.TypedJson)!
                 };
             }
