@@ -149,27 +149,30 @@ namespace Tests
         }
 
         [Fact]
-        public void InWindowModeACommandThatThrowsLeavesTheWindowForTheUserToClose()
+        public async System.Threading.Tasks.Task InWindowModeACommandThatThrowsLeavesTheWindowForTheUserToClose()
         {
             // Program.Main itself, as the shared harness builds it: only its WPF lines are cut.
             var root = System.AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Security.slnx"))) root = Path.GetDirectoryName(root);
             using var data = new TestDataDirectory();
 
-            string Run(params string[] command)
+            async System.Threading.Tasks.Task<string> Run(params string[] command)
             {
-                var start = new System.Diagnostics.ProcessStartInfo(command[0]) { WorkingDirectory = root, RedirectStandardOutput = true };
-                foreach (var arg in command.Skip(1)) start.ArgumentList.Add(arg);
-                start.Environment["XDG_DATA_HOME"] = data.Path;
-                using var process = System.Diagnostics.Process.Start(start);
-                var text = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, text);
+                var lines = new System.Collections.Generic.List<string>();
+                var exitCode = await Finkit.ManicTime.Tracker.Migration.ConsoleAppRunner.RunAsync(start =>
+                {
+                    start.FileName = command[0];
+                    start.WorkingDirectory = root;
+                    foreach (var arg in command.Skip(1)) start.ArgumentList.Add(arg);
+                    start.Environment["XDG_DATA_HOME"] = data.Path;
+                }, lines.Add, System.Threading.CancellationToken.None);
+                var text = string.Join("\n", lines);
+                Assert.True(exitCode == 0, text);
                 return text;
             }
 
-            Run("bash", Path.Combine(root, "..", "shared", "mtc-harness", "build.sh"));
-            var output = Run("dotnet", Path.Combine("obj", "mtc-harness", "out", "mtc.dll"), "/ui", "setpassword", "/d:" + data.File("missing"));
+            await Run("bash", Path.Combine(root, "..", "shared", "mtc-harness", "build.sh"));
+            var output = await Run("dotnet", Path.Combine("obj", "mtc-harness", "out", "mtc.dll"), "/ui", "setpassword", "/d:" + data.File("missing"));
 
             Assert.Contains("Database directory does not exist", output);
             Assert.Contains("[window waits for Close]", output);
