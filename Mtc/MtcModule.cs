@@ -83,7 +83,7 @@ namespace Mtc
          builder.Register(c => CreateSettingsFileUpdater(c))
             .SingleInstance();
 
-         builder.RegisterModule<ServersOModule>();
+         builder.RegisterModule<ServersModule>();
       }
 
       private Type[] FindCommandTypes(Assembly assembly)

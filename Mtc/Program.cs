@@ -434,7 +434,7 @@ namespace Mtc
 
       cb.RegisterInstance(System.Threading.SynchronizationContext.Current);
 
-      cb.RegisterAssemblyModules(typeof(CommonOModule).Assembly);
+      cb.RegisterAssemblyModules(typeof(CommonModule).Assembly);
       cb.RegisterAssemblyModules(typeof(CyveTor.Client.ManicTimeClientModule).Assembly);
 
       // The container registers itself through a closure that is assigned after Build, so

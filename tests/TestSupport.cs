@@ -96,7 +96,7 @@ namespace Tests
             builder.RegisterInstance(data.Settings);
             builder.RegisterInstance(new SynchronizationContext());
             builder.RegisterInstance(new CommandExecutionContext(cancellationToken));
-            builder.RegisterModule<CommonOModule>();
+            builder.RegisterModule<CommonModule>();
             builder.RegisterModule<CyveTor.Client.ManicTimeClientModule>();
 
             foreach (var commandType in CommandTypes) builder.RegisterType(commandType);
@@ -114,7 +114,7 @@ namespace Tests
             builder.RegisterType<BackupService>().SingleInstance();
             builder.RegisterModule<MessagingModule>();
             builder.Register(c => new SettingsFileUpdater(data.File(GlobalAppSettings.TrackerSettingsFileName))).SingleInstance();
-            builder.RegisterModule<ServersOModule>();
+            builder.RegisterModule<ServersModule>();
             return builder.Build();
         }
 

@@ -5,7 +5,7 @@ namespace Finkit.ManicTime.Common
     /// <summary>
     /// Registers the common services.
     /// </summary>
-    public class CommonOModule : Module
+    public class CommonModule : Module
     {
         protected override void Load(ContainerBuilder builder)
         {

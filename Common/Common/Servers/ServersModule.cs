@@ -6,7 +6,7 @@ namespace Finkit.ManicTime.Common.Servers
     /// <summary>
     /// Registers the services that read what the main application stored.
     /// </summary>
-    public class ServersOModule : Module
+    public class ServersModule : Module
     {
         protected override void Load(ContainerBuilder builder)
         {
