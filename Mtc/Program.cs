@@ -83,7 +83,7 @@ namespace Mtc
 
           ApplicationLog.WriteInfo(new ApplicationStartLogEntry());
 
-          _globalAppSettings.InitializeP();
+          _globalAppSettings.InitializeDatabasePassword();
 
           var cancellationTokenSource = new CancellationTokenSource();
 

@@ -132,15 +132,15 @@ namespace Tests
             {
                 GlobalAppSettingsInitializer.InitializeSettings(settings, null, new DynamicSettings(), new ManicTimeSettings(), new string[0], "Mtc", () => programDir.Path);
                 ApplicationLog.WriteInfo(new ApplicationStartLogEntry());
-                settings.InitializeP();
+                settings.InitializeDatabasePassword();
 
                 Assert.Equal(data.Path, settings.GetSnapshot().DataDir());
                 Assert.Contains("Application started", File.ReadAllText(Path.Combine(data.Path, "Logs", "Mtc.log")));
-                Assert.Equal("secret", settings.GetSnapshot().Getdbp());
+                Assert.Equal("secret", settings.GetSnapshot().GetDatabasePassword());
 
                 GlobalAppSettingsInitializer.InitializeSettings(settings, null, new DynamicSettings(), new ManicTimeSettings { DataDirectory = programDir.Path }, new string[0], "Mtc", () => null);
                 Assert.Equal(programDir.Path, settings.GetSnapshot().DataDir());
-                Assert.Null(settings.GetSnapshot().Getdbp());
+                Assert.Null(settings.GetSnapshot().GetDatabasePassword());
             }
             finally
             {

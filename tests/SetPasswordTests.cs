@@ -48,8 +48,8 @@ namespace Tests
 
         private static string StoredPassword(TestDataDirectory data)
         {
-            data.Settings.InitializeP();
-            return data.Settings.GetSnapshot().Getdbp();
+            data.Settings.InitializeDatabasePassword();
+            return data.Settings.GetSnapshot().GetDatabasePassword();
         }
 
         [Fact]
@@ -139,8 +139,8 @@ namespace Tests
                 Assert.True(result.WaitForCloseButton);
                 Assert.True(Opens(core, "secret"));
                 Assert.Equal("secret", StoredPassword(data));
-                Assert.Null(new PE(data.Settings).DOrNull("not protected"));
-                Assert.Null(new PE(data.Settings).DOrNull(protector.Protect("x").Substring(5)));
+                Assert.Null(new PasswordEncryption(data.Settings).DecryptOrNull("not protected"));
+                Assert.Null(new PasswordEncryption(data.Settings).DecryptOrNull(protector.Protect("x").Substring(5)));
             }
         }
     }

@@ -10,7 +10,7 @@ namespace Finkit.ManicTime.Common.Servers
     {
         protected override void Load(ContainerBuilder builder)
         {
-            builder.RegisterType<PE>().As<IPE>().SingleInstance();
+            builder.RegisterType<PasswordEncryption>().As<IPasswordEncryption>().SingleInstance();
         }
     }
 }

@@ -25,7 +25,7 @@ namespace Finkit.ManicTime.Shared.AppSettings
         /// Loads the database password from the tracker settings file of the data directory; with
         /// no file or no password the snapshot holds null.
         /// </summary>
-        public void InitializeP()
+        public void InitializeDatabasePassword()
         {
             var settingsFile = Path.Combine(_snapshot.DataDirectory, TrackerSettingsFileName);
             string password = null;

@@ -27,7 +27,7 @@ namespace Finkit.ManicTime.Shared.AppSettings
         /// <summary>
         /// The database password that the tracker settings file holds, null when none is set.
         /// </summary>
-        public string Getdbp() => _databasePassword;
+        public string GetDatabasePassword() => _databasePassword;
 
         public GlobalAppSettingsSnapshot WithDatabasePassword(string databasePassword) =>
             new GlobalAppSettingsSnapshot(DataDirectory, DayStartShift, databasePassword);

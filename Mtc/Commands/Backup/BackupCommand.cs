@@ -76,7 +76,7 @@ namespace Mtc.Commands.Backup {
                     arguments.BackupFileName == null ? Clock.DateTimeNow() : (DateTime?) null,
                     arguments.OverwriteOld, 
                     arguments.NoOfBackupsToKeep,
-                    globalAppSettingsSnapshot.Getdbp(),
+                    globalAppSettingsSnapshot.GetDatabasePassword(),
                     (BackupProgressResponse _, CancellationToken __) => Task.CompletedTask,
                     format => Output.WriteLine(format),
                     CancellationToken.None)

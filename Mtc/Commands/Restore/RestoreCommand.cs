@@ -423,9 +423,9 @@ namespace Mtc.Commands.Restore
 
 				if (migrationResult == 86)
 				{
-					if (password == null && !string.IsNullOrEmpty(settings.Getdbp()))
+					if (password == null && !string.IsNullOrEmpty(settings.GetDatabasePassword()))
 					{
-						password = settings.Getdbp();
+						password = settings.GetDatabasePassword();
 					}
 					else
 					{
@@ -459,7 +459,7 @@ namespace Mtc.Commands.Restore
 			var updatedSettings = _globalAppSettings.GetSnapshot(); // snapshot needs to be reloaded after migration because migrator has saved the settings with new password
 			// The settings are written only when the password that worked differs from the stored
 			// one, which also covers clearing it.
-			if (updatedSettings.Getdbp() != password)
+			if (updatedSettings.GetDatabasePassword() != password)
 			{
 				using (var settingsUpdater = _settingsFileUpdater.GetUpdaterAsync(CancellationToken.None).Result)
 				{

@@ -22,15 +22,15 @@ namespace Mtc.Commands.SetPassword
         private readonly IDatabaseEncryptionService _databaseEncryptionService;
         private readonly GlobalAppSettings _globalAppSettings;
         private readonly SettingsFileUpdater _settingsFileUpdater;
-        private readonly IPE _ipe;
+        private readonly IPasswordEncryption _passwordEncryption;
         public bool CanCancel => false;
 
-        public SetPasswordCommand(IDatabaseEncryptionService databaseEncryptionService, GlobalAppSettings globalAppSettings, SettingsFileUpdater settingsFileUpdater, IPE ipe)
+        public SetPasswordCommand(IDatabaseEncryptionService databaseEncryptionService, GlobalAppSettings globalAppSettings, SettingsFileUpdater settingsFileUpdater, IPasswordEncryption passwordEncryption)
         {
             _databaseEncryptionService = databaseEncryptionService;
             _globalAppSettings = globalAppSettings;
             _settingsFileUpdater = settingsFileUpdater;
-            _ipe = ipe;
+            _passwordEncryption = passwordEncryption;
         }
 
         public string Info => "Creates or removes password for ManicTime database";
@@ -186,6 +186,6 @@ namespace Mtc.Commands.SetPassword
             return new CommandResult(null, true);
         }
 
-        private string DecryptParameter(string password) => password == null ? null : _ipe.DOrNull(password) ?? throw new ArgumentException("Unable to decrypt password parameter.");
+        private string DecryptParameter(string password) => password == null ? null : _passwordEncryption.DecryptOrNull(password) ?? throw new ArgumentException("Unable to decrypt password parameter.");
     }
 }

@@ -10,7 +10,7 @@ namespace Finkit.ManicTime.Common.Servers.Repositories
     /// Reads values protected with ASP.NET Core Data Protection, whose keys are kept in the data
     /// directory.
     /// </summary>
-    public class PE : IPE
+    public class PasswordEncryption : IPasswordEncryption
     {
         private const string KeysFolderName = "DataProtection-Keys";
         private const string ApplicationName = "Tracker";
@@ -18,12 +18,12 @@ namespace Finkit.ManicTime.Common.Servers.Repositories
 
         private readonly GlobalAppSettings _globalAppSettings;
 
-        public PE(GlobalAppSettings globalAppSettings)
+        public PasswordEncryption(GlobalAppSettings globalAppSettings)
         {
             _globalAppSettings = globalAppSettings;
         }
 
-        public string DOrNull(string value)
+        public string DecryptOrNull(string value)
         {
             var keysDirectory = new DirectoryInfo(Path.Combine(_globalAppSettings.GetSnapshot().DataDir(), KeysFolderName));
             var protector = DataProtectionProvider

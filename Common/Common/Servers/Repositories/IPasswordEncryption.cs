@@ -1,10 +1,10 @@
 namespace Finkit.ManicTime.Common.Servers.Repositories
 {
-    public interface IPE
+    public interface IPasswordEncryption
     {
         /// <summary>
         /// Unprotects a value that the main application protected for this user; null when it can't.
         /// </summary>
-        string DOrNull(string value);
+        string DecryptOrNull(string value);
     }
 }
