@@ -5,7 +5,7 @@ using System.ServiceModel;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
 {
-    public class ExcangeCalendarService
+    public class ExchangeCalendarService
     {
         public static IEnumerable<CalendarItemType> GetCalendarItems(string username, string password, DateTime from, DateTime to)
         {
