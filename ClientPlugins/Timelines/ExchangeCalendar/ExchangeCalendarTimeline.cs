@@ -11,14 +11,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
             public int Color {
             get => this.GetPropertyValueOrDefault<int>("Color");
-            // The setter casts Properties to a ConcurrentDictionary, so it throws if the base
-            // class ever exposes another dictionary type.
-            set { ((System.Collections.Concurrent.ConcurrentDictionary<string, object>)Properties)["Color"] = value; }
+            set { Properties["Color"] = value; }
         }
 
         public string AccessToken {
             get => this.GetPropertyValueOrDefault<string>("AccessToken");
-            set { ((System.Collections.Concurrent.ConcurrentDictionary<string, object>)Properties)["AccessToken"] = value; }
+            set { Properties["AccessToken"] = value; }
         }
         /// <summary>
         /// The sign-in cache is stored as an int array, not bytes; readers must convert each
@@ -27,7 +25,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         public int[] SerializedTokenCache
         {
             get => this.GetPropertyValueOrDefault<int[]>("SerializedTokenCache");
-            set { ((System.Collections.Concurrent.ConcurrentDictionary<string, object>)Properties)["SerializedTokenCache"] = value; }
+            set { Properties["SerializedTokenCache"] = value; }
         }
         /// <summary>
         /// The expiry time is kept as a string, so readers parse it and must handle null when no
@@ -35,7 +33,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// </summary>
         public string ValidUntilUtc {
             get => this.GetPropertyValueOrDefault<string>("ValidUntilUtc");
-            set { ((System.Collections.Concurrent.ConcurrentDictionary<string, object>)Properties)["ValidUntilUtc"] = value; }
+            set { Properties["ValidUntilUtc"] = value; }
         }
 
         /// <summary>
@@ -44,13 +42,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// </summary>
         public string SerializedTokenCacheFormat {
             get => this.GetPropertyValueOrDefault<string>("SerializedTokenCacheFormat");
-            set { ((System.Collections.Concurrent.ConcurrentDictionary<string, object>)Properties)["SerializedTokenCacheFormat"] = value; }
+            set { Properties["SerializedTokenCacheFormat"] = value; }
         }
 
         public string ExchangeCalendarId
         {
             get => this.GetPropertyValueOrDefault<string>("ExchangeCalendarId");
-            set { ((System.Collections.Concurrent.ConcurrentDictionary<string, object>)Properties)["ExchangeCalendarId"] = value; }
+            set { Properties["ExchangeCalendarId"] = value; }
         }
 
         public ExchangeCalendarTimeline(

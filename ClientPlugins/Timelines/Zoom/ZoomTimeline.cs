@@ -13,7 +13,7 @@ namespace ClientPlugins.Timelines.Zoom
         public string AccessToken
         {
             get => this.GetPropertyValueOrDefault<string>("AccessToken");
-            set { ((System.Collections.Concurrent.ConcurrentDictionary<string, object>)Properties)["AccessToken"] = value; }
+            set { Properties["AccessToken"] = value; }
         }
 
         public ZoomTimeline(
