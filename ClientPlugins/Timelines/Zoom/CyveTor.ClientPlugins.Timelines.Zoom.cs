@@ -59,19 +59,19 @@ namespace ClientPlugins.Timelines.Zoom
             for (var date = endDate; date >= startDate; date--)
             {
                 // Throws InvalidCastException for any timeline that is not a ZoomTimeline.
-                var timelineString = (ZoomTimeline)timeline;
+                var zoomTimeline = (ZoomTimeline)timeline;
 
-                if (timelineString.AccessToken != null)
+                if (zoomTimeline.AccessToken != null)
                 {
                     // Credentials are applied globally, so they are set again for every day, right
                     // before that day's fetch.
-                    _credentials.SetGlobalCredentialsFromTimelineOptions(timelineString);
+                    _credentials.SetGlobalCredentialsFromTimelineOptions(zoomTimeline);
                 }
 
                 // Each request spans from the start of this day to the start of the next day, with
                 // both bounds shifted by the same day-start setting.
                 var fetchedActivities = ZoomImporter.GetEvents(
-                    (ZoomTimeline)timeline,
+                    zoomTimeline,
                     () => _timelineEntityFactory.Create<Group>(timeline),
                     () => _timelineEntityFactory.Create<Activity>(timeline),
                     date.AsStartDateTime(dayStartShiftTimeSpan),
@@ -158,15 +158,15 @@ namespace ClientPlugins.Timelines.Zoom
                         // alone, and the loop goes on with the rest.
                         try
                         {
-                            var timelineString = (ZoomTimeline)timeline;
+                            var zoomTimeline = (ZoomTimeline)timeline;
 
-                            if (timelineString.AccessToken != null)
+                            if (zoomTimeline.AccessToken != null)
                             {
-                                _credentials.SetGlobalCredentialsFromTimelineOptions(timelineString);
+                                _credentials.SetGlobalCredentialsFromTimelineOptions(zoomTimeline);
                             }
 
                             var events = ZoomImporter.GetEvents(
-                                (ZoomTimeline)timeline,
+                                zoomTimeline,
                                 () => _timelineEntityFactory.Create<Group>(timeline),
                                 () => _timelineEntityFactory.Create<Activity>(timeline),
                                 fromLocalTime,
