@@ -41,8 +41,7 @@ namespace Mtc
          // above, so the two lists cannot drift apart.
          builder.Register(c =>
             {
-               Type[] commands = commandTypes;
-               return new CommandFactory(commands, c.Resolve<IComponentContext>().Resolve);
+               return new CommandFactory(commandTypes, c.Resolve<IComponentContext>().Resolve);
             })
             .SingleInstance();
 

@@ -15,7 +15,6 @@ using Finkit.ManicTime.Shared.SystemInformation;
 using Finkit.ManicTime.Shared.UserSettings.Dto;
 using Mtc.Commands;
 using Mtc.Outputs;
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -335,9 +334,7 @@ namespace Mtc
         }
       }
 
-      var loadedAssembly = AssemblyLoadHelper.LoadAssembly(tempAssemblyPath.FullName);
-
-      return loadedAssembly;
+      return AssemblyLoadHelper.LoadAssembly(tempAssemblyPath.FullName);
     }
 
     private static bool TryResolvePluginDependencyAssembly(ResolveEventArgs args, out Assembly requestedAssembly)
@@ -411,7 +408,7 @@ namespace Mtc
 
       SystemInfo.Current = new WindowsSystemInfo(ApplicationStartTime, args.AllArguments);
 
-      var cmdLineArgs = new StartupArguments((IEnumerable<string>)args.AllArguments);
+      var cmdLineArgs = new StartupArguments(args.AllArguments);
 
       _globalAppSettings = new GlobalAppSettings();
 

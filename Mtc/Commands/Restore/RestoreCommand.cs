@@ -12,7 +12,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading;
-using Process = System.Diagnostics.Process;
 
 namespace Mtc.Commands.Restore
 {
