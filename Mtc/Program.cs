@@ -274,14 +274,14 @@ namespace Mtc
           "Plugins",
           "Packages"));
 
-      var sqlitePluginDir = new System.IO.DirectoryInfo(
+      var pluginLibDir = new System.IO.DirectoryInfo(
           System.IO.Path.Combine(packagesDir.FullName, $"{pluginName}\\Lib"));
 
       var tempPluginDir = new System.IO.DirectoryInfo(
           System.IO.Path.Combine(snapshot.TempDir(), pluginName));
 
       var packageAssemblyPath = new System.IO.FileInfo(
-          System.IO.Path.Combine(sqlitePluginDir.FullName, assemblyName)
+          System.IO.Path.Combine(pluginLibDir.FullName, assemblyName)
       );
 
       var tempAssemblyPath = new System.IO.FileInfo(
@@ -304,13 +304,13 @@ namespace Mtc
           tempPluginDir.Create();
         }
 
-        foreach (var sourceFilePath in sqlitePluginDir
+        foreach (var sourceFilePath in pluginLibDir
             .GetFiles("*.*", System.IO.SearchOption.AllDirectories))
         {
           // Keeps each file's subfolder layout under the temp plugin directory.
           var relativePath = Paths
               .GetRelativePath(
-                  sqlitePluginDir.FullName,
+                  pluginLibDir.FullName,
                   sourceFilePath.DirectoryName);
 
           var targetDir = new System.IO.DirectoryInfo(System.IO.Path.Join(tempPluginDir.FullName, relativePath));

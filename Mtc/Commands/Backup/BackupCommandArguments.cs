@@ -86,9 +86,9 @@ namespace Mtc.Commands.Backup {
         }
 
         private static string GetArgumentValue(string arg) {
-            var seperatorIndex = arg.IndexOf(':');
-            if (seperatorIndex != -1) {
-                var val = arg.Substring(seperatorIndex + 1);
+            var separatorIndex = arg.IndexOf(':');
+            if (separatorIndex != -1) {
+                var val = arg.Substring(separatorIndex + 1);
                 if (val.Trim() != "") {
                     return val.Trim();
                 }

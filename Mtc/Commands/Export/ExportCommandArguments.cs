@@ -74,9 +74,9 @@ namespace Mtc.Commands.Export {
         /// Returns the trimmed text after the first colon, or null when it is missing or blank.
         /// </summary>
         private static string GetArgumentValue(string arg) {
-            var seperatorIndex = arg.IndexOf(':');
-            if (seperatorIndex != -1) {
-                var val = arg.Substring(seperatorIndex + 1);
+            var separatorIndex = arg.IndexOf(':');
+            if (separatorIndex != -1) {
+                var val = arg.Substring(separatorIndex + 1);
                 if (val.Trim() != "") {
                     return val.Trim();
                 }

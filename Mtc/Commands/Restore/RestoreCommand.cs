@@ -478,14 +478,14 @@ namespace Mtc.Commands.Restore
 			string? movedDatabase = null;
 			string? movedReportsDatabase = null;
 
-			bool result = false;
+			bool moveBack = false;
 
 			try
 			{
 				if (!MoveDatabaseFile(databasePath, temporaryDatabasePath, "core"))
 				{
 					Output.WriteLine("Error restoring core database.");
-					result = true;
+					moveBack = true;
 					return false;
 				}
 
@@ -497,7 +497,7 @@ namespace Mtc.Commands.Restore
 					if (!MoveDatabaseFile(reportsDatabasePath, temporaryReportsDatabasePath, "reports"))
 					{
 						Output.WriteLine("Error restoring reports database.");
-						result = true;
+						moveBack = true;
 						return false;
 					}
 
@@ -508,12 +508,12 @@ namespace Mtc.Commands.Restore
 			}
 			catch
 			{
-				result = true;
+				moveBack = true;
 				throw;
 			}
 			finally
 			{
-				if (result)
+				if (moveBack)
 				{
 					if(movedDatabase != null)
 					{
