@@ -218,7 +218,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 					// The import for today is a trial run whose result is discarded: it runs
 					// before the timeline is added, so an exception skips AddTimeline, lands in
 					// Error and keeps the wizard on this page.
-					var items = OutlookCalendarImporter.GetEvents(
+					OutlookCalendarImporter.GetEvents(
 						outlookCalendars: calendars,
 						useCategories: UseCategories,
 						getWorkGroup: () => timelineEntityFactory.Create<Group>(timeline),
@@ -242,7 +242,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 					// As with a new timeline, a failing trial import leaves the wizard state
 					// without UpdateTimeline, although the edited timeline object has already been
 					// changed above.
-					var items = OutlookCalendarImporter.GetEvents(
+					OutlookCalendarImporter.GetEvents(
 						outlookCalendars: calendars,
 						useCategories: UseCategories,
 						getWorkGroup: () => timelineEntityFactory.Create<Group>(timeline),
